@@ -115,6 +115,9 @@ namespace Whiskey.Browser.Core.Tests
             Expect("favicon 32x32");
             Do(() => WebKit.LoadURL(root + "broken"));
             Expect("favicon none");
+            // Each icon's connection is let go: a third icon from one host still comes.
+            Do(() => WebKit.LoadURL(root + "linked"));
+            Expect("favicon 16x16");
         }
 
         [Fact]
@@ -201,7 +204,13 @@ namespace Whiskey.Browser.Core.Tests
 
         private void Icon(string path, int size)
         {
-            pages[path] = response => new Bitmap(size, size).Save(response.OutputStream, ImageFormat.Png);
+            var png = new MemoryStream();
+            new Bitmap(size, size).Save(png, ImageFormat.Png);
+            pages[path] = response =>
+            {
+                response.ContentLength64 = png.Length;
+                response.OutputStream.Write(png.ToArray(), 0, (int)png.Length);
+            };
         }
 
         private void Serve()

@@ -8,6 +8,7 @@ using System.Net;
 using System.Net.Mime;
 using System.Text;
 using System.Text.RegularExpressions;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 
 namespace Xilium.CefGlue.WindowsForms
@@ -102,7 +103,8 @@ namespace Xilium.CefGlue.WindowsForms
             LoadStarted?.Invoke(this, new FrameEventArgs { Frame = frame });
             AddressChanged?.Invoke(this, new AddressChangedEventArgs { Address = url });
             LoadingStateChange?.Invoke(this, EventArgs.Empty);
-            CefRuntime.Post(() =>
+            // Started from the IO thread, after the tasks posted before it, and fetched beside the other loads.
+            CefRuntime.Post(() => Task.Run(() =>
             {
                 string disposition;
                 byte[] data = Fetch(url, out disposition);
@@ -119,7 +121,7 @@ namespace Xilium.CefGlue.WindowsForms
                 {
                     // The control is gone: nothing is left to show the page in.
                 }
-            });
+            }));
         }
 
         // about:blank, and a URL that can't be fetched, give an empty page.

@@ -30,8 +30,9 @@ namespace Whiskey.Browser.Core.Helpers
                     try
                     {
                         var c = System.Net.WebRequest.Create(new Uri(iconUrl));
-                        var r = c.GetResponse();
-                        var bitmap = new Bitmap(Image.FromStream(r.GetResponseStream()));
+                        Bitmap bitmap;
+                        using (var r = c.GetResponse())
+                            bitmap = new Bitmap(Image.FromStream(r.GetResponseStream()));
 
                         if(_downloadCompleted != null)
                             _downloadCompleted(this, new Events.OnFaviconLoadEventArgs(icon: bitmap, url: iconUrl));
