@@ -161,11 +161,7 @@ namespace Whiskey.Browser.Core.Tests
         {
             string name = Guid.NewGuid() + ".txt";
             string saved = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "Downloads", name);
-            pages["file"] = response =>
-            {
-                response.AddHeader("Content-Disposition", "attachment; filename=\"" + name + "\"");
-                response.OutputStream.Write(Encoding.UTF8.GetBytes("dram"), 0, 4);
-            };
+            Serve("file", Encoding.UTF8.GetBytes("dram"), "attachment; filename=\"" + name + "\"");
             Open(root + "file");
             for (int wait = 0; wait < 100 && !File.Exists(saved); wait++)
                 Thread.Sleep(100);
@@ -199,17 +195,24 @@ namespace Whiskey.Browser.Core.Tests
 
         private void Page(string path, string html)
         {
-            pages[path] = response => response.OutputStream.Write(Encoding.UTF8.GetBytes(html), 0, Encoding.UTF8.GetByteCount(html));
+            Serve(path, Encoding.UTF8.GetBytes(html), null);
         }
 
         private void Icon(string path, int size)
         {
             var png = new MemoryStream();
             new Bitmap(size, size).Save(png, ImageFormat.Png);
+            Serve(path, png.ToArray(), null);
+        }
+
+        private void Serve(string path, byte[] body, string disposition)
+        {
             pages[path] = response =>
             {
-                response.ContentLength64 = png.Length;
-                response.OutputStream.Write(png.ToArray(), 0, (int)png.Length);
+                if (disposition != null)
+                    response.AddHeader("Content-Disposition", disposition);
+                response.ContentLength64 = body.Length;
+                response.OutputStream.Write(body, 0, body.Length);
             };
         }
 

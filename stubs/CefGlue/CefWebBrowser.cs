@@ -42,8 +42,7 @@ namespace Xilium.CefGlue.WindowsForms
 
         public void NavigateTo(string url)
         {
-            Uri absolute;
-            if (!Uri.TryCreate(url, UriKind.Absolute, out absolute))
+            if (!Uri.TryCreate(url, UriKind.Absolute, out _))
                 url = "http://" + url;
             history.RemoveRange(current + 1, history.Count - current - 1);
             history.Add(url);
