@@ -349,6 +349,9 @@ namespace Whiskey.Browser.Ding.ViewModel
 
         private void CloseTabCommandAction(IWebView vm)
         {
+            // Both OnClose handlers end here, so a tab that is already closed is left alone.
+            if (!ItemCollection.Contains(vm))
+                return;
             var host = (WindowsFormsHost)vm.Content;
             var webKit = (IWebCore)host.Child;
             // The core is disposed first. Removing the view then reindexes the remaining tabs

@@ -139,7 +139,7 @@ namespace Whiskey.Browser.Core
             base.Keyboard += (s, e) =>
             {
                 int key = e.KeyEvent.WindowsKeyCode;    // 116 = F5
-                if (key == 116)
+                if (key == 116 && e.KeyEvent.EventType == CefKeyEventType.RawKeyDown)
                 {
                     base.GoRefresh();
                     return;
@@ -228,12 +228,12 @@ namespace Whiskey.Browser.Core
                     }
 
                     string favicon_url = string.Empty;
-                    if (!string.IsNullOrEmpty(rhref) && rhref.StartsWith("http"))
+                    if (!string.IsNullOrEmpty(rhref) && (rhref.StartsWith("http") || Uri.IsWellFormedUriString(rhref, UriKind.Relative)))
                     {
                         if (Uri.IsWellFormedUriString(rhref, UriKind.Absolute))
                             favicon_url = rhref;
                         else if (Uri.IsWellFormedUriString(rhref, UriKind.Relative))
-                            favicon_url = Whiskey.Browser.Utility.Text.UrlHelper.GetDomainFromUrl(frame.Url, true) + "/" + rhref;
+                            favicon_url = new Uri(new Uri(frame.Url), rhref).AbsoluteUri;
                     }
                     else
                         favicon_url = Whiskey.Browser.Utility.Text.UrlHelper.GetDomainFromUrl(frame.Url, true) + "/favicon.ico";

@@ -89,7 +89,7 @@ namespace Xilium.CefGlue.WindowsForms
 
         protected override bool ProcessCmdKey(ref Message msg, Keys keyData)
         {
-            Keyboard?.Invoke(this, new KeyboardEventArgs { KeyEvent = new CefKeyEvent { WindowsKeyCode = (int)(keyData & Keys.KeyCode) } });
+            Keyboard?.Invoke(this, new KeyboardEventArgs { KeyEvent = new CefKeyEvent { EventType = CefKeyEventType.RawKeyDown, WindowsKeyCode = (int)(keyData & Keys.KeyCode) } });
             return base.ProcessCmdKey(ref msg, keyData);
         }
 
@@ -198,7 +198,15 @@ namespace Xilium.CefGlue.WindowsForms
 
     public sealed class CefKeyEvent
     {
+        public CefKeyEventType EventType { get; internal set; }
+
         public int WindowsKeyCode { get; internal set; }
+    }
+
+    // Only key downs are raised here.
+    public enum CefKeyEventType
+    {
+        RawKeyDown,
     }
 
     public sealed class BeforeDownloadEventArgs : EventArgs

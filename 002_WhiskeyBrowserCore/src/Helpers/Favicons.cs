@@ -32,7 +32,9 @@ namespace Whiskey.Browser.Core.Helpers
                         var c = System.Net.WebRequest.Create(new Uri(iconUrl));
                         Bitmap bitmap;
                         using (var r = c.GetResponse())
-                            bitmap = new Bitmap(Image.FromStream(r.GetResponseStream()));
+                        using (var s = r.GetResponseStream())
+                        using (var image = Image.FromStream(s))
+                            bitmap = new Bitmap(image);
 
                         if(_downloadCompleted != null)
                             _downloadCompleted(this, new Events.OnFaviconLoadEventArgs(icon: bitmap, url: iconUrl));
