@@ -1,5 +1,6 @@
 using System;
 using System.Text.RegularExpressions;
+using System.Windows.Forms;
 using Xilium.CefGlue;
 using Xilium.CefGlue.WindowsForms;
 using Whiskey.Browser.Core.Handlers;
@@ -138,8 +139,7 @@ namespace Whiskey.Browser.Core
 
             base.Keyboard += (s, e) =>
             {
-                int key = e.KeyEvent.WindowsKeyCode;    // 116 = F5
-                if (key == 116 && e.KeyEvent.EventType == CefKeyEventType.RawKeyDown)
+                if (e.KeyEvent.WindowsKeyCode == (int)Keys.F5 && e.KeyEvent.EventType == CefKeyEventType.RawKeyDown)
                 {
                     base.GoRefresh();
                     return;
@@ -173,8 +173,7 @@ namespace Whiskey.Browser.Core
             base.NavigateTo(url);
             if (_onLoadingStateChange != null)
             {
-                var e = new OnLoadingStateChangeEventArgs(url);
-                _onLoadingStateChange(this, e);
+                _onLoadingStateChange(this, new OnLoadingStateChangeEventArgs(url));
             }
         }
 
@@ -213,7 +212,7 @@ namespace Whiskey.Browser.Core
         #region "Private Method"
         private void GetFavicon(CefFrame frame)
         {
-            var ccv = new SourceVisitor(text =>
+            var sourceVisitor = new SourceVisitor(text =>
             {
                 this.BeginInvoke(new Action(() =>
                 {
@@ -249,7 +248,7 @@ namespace Whiskey.Browser.Core
                 }));
             });
 
-            frame.Browser.GetMainFrame().GetSource(ccv);
+            frame.Browser.GetMainFrame().GetSource(sourceVisitor);
         }
         
         public void SetCookie(string urlString, string name, string value)
